@@ -4,6 +4,7 @@ using System.Drawing.Imaging;
 using System.Threading;
 using VideoOS.Platform;
 using VideoOS.Platform.Data;
+using BitmapData = VideoOS.Platform.Data.BitmapData;
 using VideoOS.Platform.Messaging;
 using System.Threading.Tasks;
 using TelraDex.Client.Log;

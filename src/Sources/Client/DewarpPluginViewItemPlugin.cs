@@ -1,4 +1,4 @@
-using TelraDex.Common;
+using static TelraDex.Client.Common;
 using System;
 using System.Drawing;
 using VideoOS.Platform;

@@ -1,4 +1,4 @@
-using DewarpPluginViewItemToolbarPlugin;
+using static TelraDex.Client.DewarpPluginViewItemToolbarPlugin;
 using TelraDex.Client.Dewarp;
 using TelraDex.Client.Log;
 using System;

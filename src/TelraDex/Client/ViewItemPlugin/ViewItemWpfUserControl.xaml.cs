@@ -1,4 +1,3 @@
-using TelraDex.ClientCommon;
 using System;
 using System.Drawing;
 using System.Windows;
