@@ -37,9 +37,11 @@ namespace VideoOS.Platform.Data
         {
         }
 
+        /// <summary>Goes to the first frame, which must be readable.</summary>
         public void Init(int width, int height, BitmapFormat format)
         {
             _position = Begin;
+            Frame(_position).Dispose();
         }
 
         /// <summary>Nothing is held open: each frame is read from the file when it is asked for.</summary>
