@@ -83,14 +83,14 @@ namespace TelraDex.Tests
     }
 
     /// <summary>
-    /// The dewarp engine joined to a controller as the view item's Convert joins it.
+    /// The dewarp engine joined to a controller as the view item's Convert joins it, in 1 Screen.
     /// </summary>
     internal sealed class DewarpJoin
     {
         private readonly Client.Dewarp.Dewarp _dewarp = new Client.Dewarp.Dewarp(null);
         private bool _initCropPositionReset = true;
 
-        public Common.FishEyeDecodeMode Mode { get; set; } = Common.FishEyeDecodeMode.Crop1PTZ_A;
+        private const Common.FishEyeDecodeMode MODE = Common.FishEyeDecodeMode.Crop1PTZ_A;
 
         public bool Convert(out IntPtr dstImg, out Size dstSize, IntPtr srcImg, Size srcSize)
         {
@@ -103,7 +103,7 @@ namespace TelraDex.Tests
                 _initCropPositionReset = false;
             }
             return _dewarp.SetCorrectionParam(srcImg, srcSize, Common.InstallationStyle.Ceiling, 1, 90, 90, -2, -2) == 0
-                && _dewarp.CorrectionExcution(ref dstImg, ref dstSize, Common.GetCropSize(Mode, srcSize), Mode, 2) == 0;
+                && _dewarp.CorrectionExcution(ref dstImg, ref dstSize, Common.GetCropSize(MODE, srcSize), MODE, 2) == 0;
         }
     }
 
