@@ -78,7 +78,7 @@ namespace TelraDex.Tests
         }
 
         [Fact]
-        public void Init_WithAnUnreadableFileUsesTheDefaultsAndLogsTheError()
+        public void Init_WithAnUnreadableFileStillStartsOnTheDefaults()
         {
             File.WriteAllText(SettingsPath, "<OptionSettings><Smooth><MoveTime>many</MoveTime></Smooth></OptionSettings>");
 
