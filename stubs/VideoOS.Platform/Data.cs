@@ -55,12 +55,12 @@ namespace VideoOS.Platform.Data
         }
 
         public object GetAtOrBefore(DateTime time) => Frame(FrameAt(time));
-        public object GetBegin() => Move(Begin - _position);
-        public object GetEnd() => Move(End - _position);
-        public object GetNext() => Move(TimeSpan.FromSeconds(1));
-        public object GetPrevious() => Move(TimeSpan.FromSeconds(-1));
-        public object GetNextSequence() => Move(TimeSpan.FromMinutes(1));
-        public object GetPreviousSequence() => Move(TimeSpan.FromMinutes(-1));
+        public object GetBegin() => MoveTo(DateTime.MinValue);
+        public object GetEnd() => MoveTo(DateTime.MaxValue);
+        public object GetNext() => MoveTo(_position.AddSeconds(1));
+        public object GetPrevious() => MoveTo(_position.AddSeconds(-1));
+        public object GetNextSequence() => MoveTo(_position.AddMinutes(1));
+        public object GetPreviousSequence() => MoveTo(_position.AddMinutes(-1));
 
         /// <summary>The first frame: the image file's last-write time, to the second.</summary>
         private DateTime Begin
@@ -77,34 +77,18 @@ namespace VideoOS.Platform.Data
             }
         }
 
-        private DateTime End
-        {
-            get
-            {
-                DateTime begin = Begin;
-                return begin.AddSeconds(Math.Max(0, Math.Floor((DateTime.UtcNow - begin).TotalSeconds)));
-            }
-        }
-
-        /// <summary>The frame at the time, rounded down into the recording.</summary>
+        /// <summary>The frame at the time, rounded down into the recording, which ends at the present.</summary>
         private DateTime FrameAt(DateTime time)
         {
             DateTime begin = Begin;
-            DateTime end = End;
-            if (time <= begin)
-            {
-                return begin;
-            }
-            if (time >= end)
-            {
-                return end;
-            }
-            return begin.AddSeconds(Math.Floor((time - begin).TotalSeconds));
+            double last = Math.Floor((DateTime.UtcNow - begin).TotalSeconds);
+            double second = Math.Floor((time - begin).TotalSeconds);
+            return begin.AddSeconds(Math.Max(0, Math.Min(second, last)));
         }
 
-        private BitmapData Move(TimeSpan step)
+        private BitmapData MoveTo(DateTime time)
         {
-            _position = FrameAt(_position + step);
+            _position = FrameAt(time);
             return Frame(_position);
         }
 
