@@ -397,7 +397,14 @@ namespace TelraDex.Client
                     new Message("SmartClient.PlaybackDeviceInformation", _currentTimeInformation), null,
                     _bitmapVideoSource.Item.FQID);
             _requestInProgress = true;
-            ShowBitmap2(bitmapData);
+            try
+            {
+                ShowBitmap2(bitmapData);
+            }
+            finally
+            {
+                _requestInProgress = false;
+            }
         }
 
         private void ShowBitmap2(BitmapData bitmapData)
@@ -480,7 +487,6 @@ namespace TelraDex.Client
             }
 
             _currentShownTime = bitmapData.DateTime;
-            _requestInProgress = false;
         }
 
         private void WriteLog(Log.CommonLog.OutputType type, string message)

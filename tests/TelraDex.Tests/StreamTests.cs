@@ -149,6 +149,25 @@ namespace TelraDex.Tests
                     return play.Mode;
                 }));
 
+                // a frame whose showing throws: the next request is shown all the same
+                bool throwOnce = true;
+                play.UpdateBmpEvent += (sender, e) =>
+                {
+                    if (throwOnce)
+                    {
+                        throwOnce = false;
+                        throw new InvalidOperationException("frame handler");
+                    }
+                };
+                play.UpdateRequest(begin.AddSeconds(7.5));
+                Assert.Equal(begin.AddSeconds(7), next(shown));
+                NextFrame();
+                Assert.True(_messages.TryTake(out ErrorMessageManager.ShowMessageType sdkError, TIMEOUT));
+                Assert.Equal(ErrorMessageManager.ShowMessageType.MIPSDKError, sdkError);
+                play.UpdateRequest(begin.AddSeconds(8.5));
+                Assert.Equal(begin.AddSeconds(8), next(shown));
+                NextFrame();
+
                 File.WriteAllText(_cameraPath, "not an image");
                 play.UpdateRequest(begin.AddSeconds(3));
                 AssertStreamLostOnce();
