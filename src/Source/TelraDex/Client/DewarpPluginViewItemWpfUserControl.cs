@@ -1609,6 +1609,7 @@ namespace TelraDex.Client
 					// 検索パネルを一定で表示しないと変倍動かず
 					if (!Common.UpdateImageEndEvent.WaitOne(5000))
 					{
+						this._liveController.Resume();
 						return;
 					}
 
@@ -1755,6 +1756,7 @@ namespace TelraDex.Client
 					 // 検索パネルを一定で表示しないと変倍動かず
 					 if (!Common.UpdateImageEndEvent.WaitOne(5000))
 					 {
+						 this._liveController.Resume();
 						 return;
 					 }
 
