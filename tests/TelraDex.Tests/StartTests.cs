@@ -126,12 +126,12 @@ namespace TelraDex.Tests
                 Assert.True(log.WriteError(2, CommonLog.OutputType.Error, "first"));
                 Assert.True(log.WriteError(2, CommonLog.OutputType.Warning, "masked out"));
                 Assert.True(log.WriteError(3, CommonLog.OutputType.Information, "second\n"));
-                for (int i = 0; i < 40 && log.IsOpned; i++)
+                for (int i = 0; i < 40 && log.IsOpened; i++)
                 {
                     log.WriteError(1, CommonLog.OutputType.Error, new string('x', 50));
                 }
 
-                Assert.False(log.IsOpned);
+                Assert.False(log.IsOpened);
                 string[] files = Directory.GetFiles(folder).OrderBy(f => f).ToArray();
                 Assert.Equal(3, files.Length);
                 Assert.All(files, f => Assert.InRange(new FileInfo(f).Length, 380, 450));

@@ -15,9 +15,9 @@ namespace TelraDex.Client.Log
 
 		protected abstract bool IsReOpen();
 
-		public bool IsOpned { get; private set; }
+		public bool IsOpened { get; private set; }
 
-		public virtual bool Opne()
+		public virtual bool Open()
 		{
 			bool isSuccess = false;
 
@@ -47,7 +47,7 @@ namespace TelraDex.Client.Log
 				//出力先ファイルを開く
 				_fileStream = File.Create(path);
 
-				IsOpned = true;
+				IsOpened = true;
 
 				isSuccess = true;
 			}
@@ -89,7 +89,7 @@ namespace TelraDex.Client.Log
 				_fileStream = null;
 			}
 
-			IsOpned = false;
+			IsOpened = false;
 		}
 
 		/// <summary>
@@ -100,7 +100,7 @@ namespace TelraDex.Client.Log
 		{
 			Close();
 
-			return Opne();
+			return Open();
 		}
 
 		protected bool Write(string message)

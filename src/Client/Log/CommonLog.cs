@@ -75,7 +75,7 @@ namespace TelraDex.Client.Log
 		/// </summary>
 		~CommonLog()
 		{
-			if (IsOpned)
+			if (IsOpened)
 			{
 				Close();
 			}
@@ -92,7 +92,7 @@ namespace TelraDex.Client.Log
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		public bool WriteError(int viewNumber, OutputType type, String message)
 		{
-			if (!IsOpned)
+			if (!IsOpened)
 			{
 				return false;
 			}
@@ -153,7 +153,7 @@ namespace TelraDex.Client.Log
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		public override bool Opne()
+		public override bool Open()
 		{
 			//出力対象のレベルが何も設定されていないなら
 			if (_outputLevel == 0)
@@ -161,7 +161,7 @@ namespace TelraDex.Client.Log
 				return false;
 			}
 
-			return base.Opne();
+			return base.Open();
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]

@@ -52,7 +52,7 @@ namespace TelraDex.Client.Log
 
 			if (WillOpen)
 			{
-				cLog.Opne();
+				cLog.Open();
 			}
 
 			return cLog;
