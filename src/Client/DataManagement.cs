@@ -49,7 +49,7 @@ namespace TelraDex.Client
         /// <summary>
         /// 設置タイプ
         /// </summary>
-        protected Common.InstallationStyle _installationStyle = DewarpPluginViewItemManager.InstallationStyle_FEF;
+        protected Common.InstallationStyle _installationStyle = DewarpPluginViewItemManager.InstallationStyle_DEF;
         /// <summary>
         /// 設置タイプ
         /// </summary>
@@ -314,10 +314,10 @@ namespace TelraDex.Client
         /// <summary>
         /// プロパティリセットする
         /// </summary>
-        public void ResetPropaty()
+        public void ResetProperty()
         {
             FishEyeDecodeMode = DewarpPluginViewItemManager.FishEyeDecodeMode_DEF;
-            InstallationStyle = DewarpPluginViewItemManager.InstallationStyle_FEF;
+            InstallationStyle = DewarpPluginViewItemManager.InstallationStyle_DEF;
             ReceivedImageSize = DewarpPluginViewItemManager.ReceivedImageSize_DEF;
             CutPosA = DewarpPluginViewItemManager.CutPosA_DEF;
             CutPosB = DewarpPluginViewItemManager.CutPosB_DEF;

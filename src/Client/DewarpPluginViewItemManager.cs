@@ -59,7 +59,7 @@ namespace TelraDex.Client
         /// <summary> Default Value FishEye Decode Mode </summary>
         public static readonly FishEyeDecodeMode FishEyeDecodeMode_DEF = FishEyeDecodeMode.FishEye;
         /// <summary> Default Value InstallationStyle </summary>
-        public static readonly InstallationStyle InstallationStyle_FEF = InstallationStyle.Ceiling;
+        public static readonly InstallationStyle InstallationStyle_DEF = InstallationStyle.Ceiling;
         /// <summary> Default Value ReceivedImageSize </summary>
         public static readonly Size ReceivedImageSize_DEF = Size.Empty;
         /// <summary>Default Value CutPosA</summary>
@@ -109,7 +109,7 @@ namespace TelraDex.Client
         /// <summary>
         /// InstallationStyleプロパティの値
         /// </summary>
-        private InstallationStyle _installationStyle = InstallationStyle_FEF;
+        private InstallationStyle _installationStyle = InstallationStyle_DEF;
 
         /// <summary>
         /// ReceivedImageSizeプロパティの値
@@ -213,7 +213,7 @@ namespace TelraDex.Client
         /// </summary>
         public override void PropertiesLoaded()
         {
-            LoadPropaty();
+            LoadProperty();
         }
 
         /// <summary>
@@ -535,7 +535,7 @@ namespace TelraDex.Client
         /// <summary>
         /// Method to Load utilized Property
         /// </summary>
-        private void LoadPropaty()
+        private void LoadProperty()
         {
             // Common Property
             string fqidRaw = string.Empty;

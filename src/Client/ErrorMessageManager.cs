@@ -19,7 +19,7 @@ namespace TelraDex.Client
             new MessageWindow(MessageWindow.FuncMode.CloseChange),
             new MessageWindow(MessageWindow.FuncMode.SelectChange),
         };
-        private bool[] _displayChacker = new bool[6];
+        private bool[] _displayChecker = new bool[6];
 
         public enum ShowMessageType
         {
@@ -53,18 +53,18 @@ namespace TelraDex.Client
 
         public void ResetCounter()
         {
-            this._displayChacker[(int)ShowMessageType.ResolutionError] = false;
-            this._displayChacker[(int)ShowMessageType.InstallationStyleError] = false;
-            this._displayChacker[(int)ShowMessageType.DewarpStyleError] = false;
-            this._displayChacker[(int)ShowMessageType.InternalError] = false;
-            this._displayChacker[(int)ShowMessageType.MIPSDKError] = false;
+            this._displayChecker[(int)ShowMessageType.ResolutionError] = false;
+            this._displayChecker[(int)ShowMessageType.InstallationStyleError] = false;
+            this._displayChecker[(int)ShowMessageType.DewarpStyleError] = false;
+            this._displayChecker[(int)ShowMessageType.InternalError] = false;
+            this._displayChecker[(int)ShowMessageType.MIPSDKError] = false;
         }
 
         public void CloseReset()
         {
             if (this._msgWindows[(int)ShowMessageType.StreamError].Visibility == Visibility.Hidden)
             {
-                this._displayChacker[(int)ShowMessageType.StreamError] = false;
+                this._displayChecker[(int)ShowMessageType.StreamError] = false;
             }
         }
 
@@ -79,13 +79,13 @@ namespace TelraDex.Client
 
             if (resolutionErrorAction != null) resolutionErrorAction();
 
-            if (this._displayChacker[(int)ShowMessageType.ResolutionError] == true) return;
+            if (this._displayChecker[(int)ShowMessageType.ResolutionError] == true) return;
             this._msgWindows[(int)ShowMessageType.ResolutionError]._title.Text = "Resolution Error";
             this._msgWindows[(int)ShowMessageType.ResolutionError]._messageText.Text = "Installation style is not supported.\nReselect the camera and installation style again.";
             AdjustPosition(this._msgWindows[(int)ShowMessageType.ResolutionError]);
             ChangeZindex(this._msgWindows[(int)ShowMessageType.ResolutionError]);
             this._msgWindows[(int)ShowMessageType.ResolutionError].Visibility = Visibility.Visible;
-            this._displayChacker[(int)ShowMessageType.ResolutionError] = true;
+            this._displayChecker[(int)ShowMessageType.ResolutionError] = true;
         }
 
         public void ShowInstallationStyleError(Action installationStyleErrorAction)
@@ -98,13 +98,13 @@ namespace TelraDex.Client
 
             if (installationStyleErrorAction != null) installationStyleErrorAction();
 
-            if (this._displayChacker[(int)ShowMessageType.InstallationStyleError] == true) return;
+            if (this._displayChecker[(int)ShowMessageType.InstallationStyleError] == true) return;
             this._msgWindows[(int)ShowMessageType.InstallationStyleError]._title.Text = "Installation style Error";
             this._msgWindows[(int)ShowMessageType.InstallationStyleError]._messageText.Text = "Installation style is not supported.\nReselect the camera and installation style again.";
             AdjustPosition(this._msgWindows[(int)ShowMessageType.InstallationStyleError]);
             ChangeZindex(this._msgWindows[(int)ShowMessageType.InstallationStyleError]);
             this._msgWindows[(int)ShowMessageType.InstallationStyleError].Visibility = Visibility.Visible;
-            this._displayChacker[(int)ShowMessageType.InstallationStyleError] = true;
+            this._displayChecker[(int)ShowMessageType.InstallationStyleError] = true;
         }
 
         public void ShowDewarpStyleError(Action dewarpStyleErrorAction)
@@ -117,13 +117,13 @@ namespace TelraDex.Client
 
             if (dewarpStyleErrorAction != null) dewarpStyleErrorAction();
 
-            if (this._displayChacker[(int)ShowMessageType.DewarpStyleError] == true) return;
+            if (this._displayChecker[(int)ShowMessageType.DewarpStyleError] == true) return;
             this._msgWindows[(int)ShowMessageType.DewarpStyleError]._title.Text = "Dewarp style Error";
             this._msgWindows[(int)ShowMessageType.DewarpStyleError]._messageText.Text = "Dewarp style is not supported.\nReselect the camera and dewarp style again.";
             AdjustPosition(this._msgWindows[(int)ShowMessageType.DewarpStyleError]);
             ChangeZindex(this._msgWindows[(int)ShowMessageType.DewarpStyleError]);
             this._msgWindows[(int)ShowMessageType.DewarpStyleError].Visibility = Visibility.Visible;
-            this._displayChacker[(int)ShowMessageType.DewarpStyleError] = true;
+            this._displayChecker[(int)ShowMessageType.DewarpStyleError] = true;
         }
 
         public void ShowInternalError(Action internalErrorAction)
@@ -136,13 +136,13 @@ namespace TelraDex.Client
 
             if (internalErrorAction != null) internalErrorAction();
 
-            if (this._displayChacker[(int)ShowMessageType.InternalError] == true) return;
+            if (this._displayChecker[(int)ShowMessageType.InternalError] == true) return;
             this._msgWindows[(int)ShowMessageType.InternalError]._title.Text = "Internal Error";
             this._msgWindows[(int)ShowMessageType.InternalError]._messageText.Text = "A problem occurred due to an internal error.\nReinstall the plugin and restart the application.";
             AdjustPosition(this._msgWindows[(int)ShowMessageType.InternalError]);
             ChangeZindex(this._msgWindows[(int)ShowMessageType.InternalError]);
             this._msgWindows[(int)ShowMessageType.InternalError].Visibility = Visibility.Visible;
-            this._displayChacker[(int)ShowMessageType.InternalError] = true;
+            this._displayChecker[(int)ShowMessageType.InternalError] = true;
         }
 
         public void ShowStreamError()
@@ -153,13 +153,13 @@ namespace TelraDex.Client
                 return;
             }
 
-            if (this._displayChacker[(int)ShowMessageType.StreamError] == true) return;
+            if (this._displayChecker[(int)ShowMessageType.StreamError] == true) return;
             this._msgWindows[(int)ShowMessageType.StreamError]._title.Text = "Stream Error";
             this._msgWindows[(int)ShowMessageType.StreamError]._messageText.Text = "The image is not streaming.\nCheck the network conditions and retry again.";
             AdjustPosition(this._msgWindows[(int)ShowMessageType.StreamError]);
             ChangeZindex(this._msgWindows[(int)ShowMessageType.StreamError]);
             this._msgWindows[(int)ShowMessageType.StreamError].Visibility = Visibility.Visible;
-            this._displayChacker[(int)ShowMessageType.StreamError] = true;
+            this._displayChecker[(int)ShowMessageType.StreamError] = true;
         }
 
         public void ShowMIPSDKError(string title, string message)
@@ -175,7 +175,7 @@ namespace TelraDex.Client
             AdjustPosition(this._msgWindows[(int)ShowMessageType.MIPSDKError]);
             ChangeZindex(this._msgWindows[(int)ShowMessageType.MIPSDKError]);
             this._msgWindows[(int)ShowMessageType.MIPSDKError].Visibility = Visibility.Visible;
-            this._displayChacker[(int)ShowMessageType.MIPSDKError] = true;
+            this._displayChecker[(int)ShowMessageType.MIPSDKError] = true;
         }
 
         private void _parent_SizeChanged(object sender, SizeChangedEventArgs e)

@@ -25,18 +25,18 @@ namespace TelraDex.Client
         public System.Drawing.Size OriginalSize { get; set; }
     }
 
-    public class UpdateBmpFishEyeContorllEventArgs : EventArgs
+    public class UpdateBmpFishEyeControlEventArgs : EventArgs
     {
-        public UpdateBmpFishEyeContorllEventArgs(Bitmap bmp)
+        public UpdateBmpFishEyeControlEventArgs(Bitmap bmp)
         {
             this.Bmp = bmp;
         }
         public Bitmap Bmp { get; private set; }
     }
 
-    public class ChangeFrameNoFromFishEyeContorlEventArgs : EventArgs
+    public class ChangeFrameNoFromFishEyeControlEventArgs : EventArgs
     {
-        public ChangeFrameNoFromFishEyeContorlEventArgs(Common.FrameNo frameNo)
+        public ChangeFrameNoFromFishEyeControlEventArgs(Common.FrameNo frameNo)
         {
             this.FrameNo = frameNo;
         }

@@ -52,7 +52,7 @@ namespace TelraDex.Client
 
         Common.FishEyeDecodeMode _decodeMode;
 
-        public event EventHandler<ChangeFrameNoFromFishEyeContorlEventArgs> ChangeFrameNoFromFishEyeContorlEvent;
+        public event EventHandler<ChangeFrameNoFromFishEyeControlEventArgs> ChangeFrameNoFromFishEyeControlEvent;
         public delegate bool MouseDownFunc_Delegate();
         public MouseDownFunc_Delegate CanLeftButtonDownFunc;
         public delegate void MouseClickFunc_Delegate(Point mouseClickPos);
@@ -105,7 +105,7 @@ namespace TelraDex.Client
         /// <summary>
         /// フレーム番号の表示を変更する
         /// </summary>
-        public void ChangeVisiblityOfFrameNo(Common.FishEyeDecodeMode decodeMode)
+        public void ChangeVisibilityOfFrameNo(Common.FishEyeDecodeMode decodeMode)
         {
             //切り出し数に応じてフレーム番号を非可視化する
             switch (decodeMode)
@@ -136,7 +136,7 @@ namespace TelraDex.Client
         /// </summary>
         public bool SetFishEyeControlPosition(Point pos, Common.FrameNo frameNo)
         {
-            bool isSucess = true;
+            bool isSuccess = true;
 
             pos.X -= _blankSpaceSize.Width / 2.0;
             pos.Y -= _blankSpaceSize.Height / 2.0;
@@ -159,16 +159,16 @@ namespace TelraDex.Client
                     areaTextBlock = area4;
                     break;
                 default:
-                    isSucess = false;
+                    isSuccess = false;
                     break;
             }
-            if (isSucess)
+            if (isSuccess)
             {
                 Canvas.SetLeft(areaTextBlock, setPoint.X - areaTextBlock.ActualWidth / 2.0);
                 Canvas.SetTop(areaTextBlock, setPoint.Y - areaTextBlock.ActualHeight / 2.0);
             }
 
-            return isSucess;
+            return isSuccess;
         }
 
         private void area_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -188,7 +188,7 @@ namespace TelraDex.Client
                 int frameNo = 0;
                 if (int.TryParse(area.Text, out frameNo))
                 {
-                    ChangeFrameNoFromFishEyeContorlEvent?.Invoke(this, new ChangeFrameNoFromFishEyeContorlEventArgs((Common.FrameNo)frameNo));
+                    ChangeFrameNoFromFishEyeControlEvent?.Invoke(this, new ChangeFrameNoFromFishEyeControlEventArgs((Common.FrameNo)frameNo));
                 }
             }
         }

@@ -24,17 +24,17 @@ namespace TelraDex.Client
 
         private FpsMeasurement _fpsMeasure = new FpsMeasurement();
 
-        private RedrawParam _redrawImag = new RedrawParam();
+        private RedrawParam _redrawImage = new RedrawParam();
         private object _LockObject = new object();
 
-        public delegate bool ImageProcessingFunc_Delegate(out IntPtr dstImg, out Size dstSize, IntPtr srcImg, Size srSize);
+        public delegate bool ImageProcessingFunc_Delegate(out IntPtr dstImg, out Size dstSize, IntPtr srcImg, Size srcSize);
         public ImageProcessingFunc_Delegate ImageProcessingFunc;
 
-        public delegate void ShowMessageFunc_Delegate(ErrorMessageManager.ShowMessageType messgaeType, Action action = null, string title = "", string message = "");
+        public delegate void ShowMessageFunc_Delegate(ErrorMessageManager.ShowMessageType messageType, Action action = null, string title = "", string message = "");
         public ShowMessageFunc_Delegate ShowMessageFunc;
 
         public event EventHandler<UpdateBmpEventArgs> UpdateBmpEvent;
-        public event EventHandler<UpdateBmpFishEyeContorllEventArgs> UpdateBmpFishEyeControllEvent;
+        public event EventHandler<UpdateBmpFishEyeControlEventArgs> UpdateBmpFishEyeControlEvent;
         public event EventHandler<NetworkErrorEventArgs> NetworkErrorEvent;
         public CommonLogHelper CommonLog { get; set; }
 
@@ -107,7 +107,7 @@ namespace TelraDex.Client
             {
                 lock (_LockObject)
                 {
-                    ShowBitmap(_redrawImag.Ptr, _redrawImag.Width, _redrawImag.Height, _redrawImag.Stride, _redrawImag.HardwareDecodingStatus);
+                    ShowBitmap(_redrawImage.Ptr, _redrawImage.Width, _redrawImage.Height, _redrawImage.Stride, _redrawImage.HardwareDecodingStatus);
                 }
             });
 
@@ -115,7 +115,7 @@ namespace TelraDex.Client
 
         ~LiveController()
         {
-            RedrawImagDefault();
+            RedrawImageDefault();
         }
 
         public void Suspend()
@@ -141,7 +141,7 @@ namespace TelraDex.Client
 
             if ((e as LiveStatusEventArgs).CurrentStatusFlags.HasFlag(StatusFlags.VideoLost))
             {
-                RedrawImagDefault();
+                RedrawImageDefault();
 
                 bool tempNetworkConnection = _networkConnection;
                 _networkConnection = false;
@@ -202,7 +202,7 @@ namespace TelraDex.Client
                         IntPtr ptr = bitmapContent.GetPlanePointer(0);
                         string hardwareDecodingStatus = bitmapContent.HardwareDecodingStatus;
 
-                        Task tastRedrawImageCreation = Task.Run(() =>
+                        Task taskRedrawImageCreation = Task.Run(() =>
                         {
                             MakeRedrawImage(bitmapContent);
                         });
@@ -214,7 +214,7 @@ namespace TelraDex.Client
 
                         try
                         {
-                            if (tastRedrawImageCreation.Wait(1000) == false)
+                            if (taskRedrawImageCreation.Wait(1000) == false)
                             {
                                 WriteLog(Log.CommonLog.OutputType.Error, "BitmapLiveSourceLiveContentEvent：Creation of redrawing image failed.");
                             }
@@ -261,21 +261,21 @@ namespace TelraDex.Client
             finally
             {
                 //サイズ候補が変わった時、メモリを開放し直す
-                if (_redrawImag.Width != getWidth || _redrawImag.Height != getHeight)
+                if (_redrawImage.Width != getWidth || _redrawImage.Height != getHeight)
                 {
-                    if (_redrawImag.Ptr != IntPtr.Zero)
+                    if (_redrawImage.Ptr != IntPtr.Zero)
                     {
-                        Marshal.FreeCoTaskMem(_redrawImag.Ptr);
+                        Marshal.FreeCoTaskMem(_redrawImage.Ptr);
                     }
-                    _redrawImag.Ptr = Marshal.AllocCoTaskMem(getStride * getHeight);
+                    _redrawImage.Ptr = Marshal.AllocCoTaskMem(getStride * getHeight);
 
-                    _redrawImag.Width = getWidth;
-                    _redrawImag.Height = getHeight;
-                    _redrawImag.Stride = getStride;
-                    _redrawImag.HardwareDecodingStatus = hardwareDecodingStatus;
+                    _redrawImage.Width = getWidth;
+                    _redrawImage.Height = getHeight;
+                    _redrawImage.Stride = getStride;
+                    _redrawImage.HardwareDecodingStatus = hardwareDecodingStatus;
                 }
 
-                Common.CopyTo(_redrawImag.Ptr, getPtr, getStride * getHeight);
+                Common.CopyTo(_redrawImage.Ptr, getPtr, getStride * getHeight);
             }
 
         }
@@ -315,17 +315,17 @@ namespace TelraDex.Client
 
             processingTimes[0] = m_sw.ElapsedMilliseconds;
             m_sw.Restart();
-            Task taskFisheyecontrollPic = null;
+            Task taskFisheyeControlPic = null;
             if (canStretch)
             {
-                taskFisheyecontrollPic = Task.Run(() =>
+                taskFisheyeControlPic = Task.Run(() =>
                 {
                     using (Bitmap bitmap = new Bitmap(srcWidth, srcHeight, srcStride, PixelFormat.Format32bppRgb, srcPtr))
                     {
                         //魚眼の処理はScaleBilinearを使って補正しているので
                         //ネイティブコードでの抽出でサイズが変わった際の補正後画像の歪み防止
                         //srtPtr画像で処理を行う
-                        UpdateBmpFishEyeControllEvent?.Invoke(this, new UpdateBmpFishEyeContorllEventArgs(bitmap));
+                        UpdateBmpFishEyeControlEvent?.Invoke(this, new UpdateBmpFishEyeControlEventArgs(bitmap));
                     }
                 });
 
@@ -343,9 +343,9 @@ namespace TelraDex.Client
                 m_sw.Restart();
             }
 
-            if (taskFisheyecontrollPic != null)
+            if (taskFisheyeControlPic != null)
             {
-                if (taskFisheyecontrollPic.Wait(1000) == false)
+                if (taskFisheyeControlPic.Wait(1000) == false)
                 {
                     WriteLog(Log.CommonLog.OutputType.Error, "ShowBitmap：Fisheye control image creation processing failed.");
                 }
@@ -360,19 +360,19 @@ namespace TelraDex.Client
         }
 
         //モーションの色付けを削除し、再描画データをデフォルトに戻す
-        public void RedrawImagDefault()
+        public void RedrawImageDefault()
         {
             lock (_LockObject)
             {
-                if (_redrawImag.Ptr != IntPtr.Zero)
+                if (_redrawImage.Ptr != IntPtr.Zero)
                 {
-                    Marshal.FreeCoTaskMem(_redrawImag.Ptr);
+                    Marshal.FreeCoTaskMem(_redrawImage.Ptr);
                 }
-                _redrawImag.Ptr = IntPtr.Zero;
-                _redrawImag.Width = 0;
-                _redrawImag.Height = 0;
-                _redrawImag.Stride = 0;
-                _redrawImag.HardwareDecodingStatus = "";
+                _redrawImage.Ptr = IntPtr.Zero;
+                _redrawImage.Width = 0;
+                _redrawImage.Height = 0;
+                _redrawImage.Stride = 0;
+                _redrawImage.HardwareDecodingStatus = "";
             }
         }
 

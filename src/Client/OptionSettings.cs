@@ -100,11 +100,11 @@ namespace TelraDex.Client
             logOut("X", xVal);
             logOut("Y", yVal);
 
-            int xAnglssVal = checker("X", AngleOfView.X, ANGLEOFVIEW_MIN, ANGLEOFVIEW_MAX) ? AngleOfView.X : ANGLEOFVIEW_DEF.X;
-            int yAnglssVal = checker("Y", AngleOfView.Y, ANGLEOFVIEW_MIN, ANGLEOFVIEW_MAX) ? AngleOfView.Y : ANGLEOFVIEW_DEF.Y;
-            AngleOfView = new Point(xAnglssVal, yAnglssVal);
-            logOut("X", xAnglssVal);
-            logOut("Y", yAnglssVal);
+            int xAngleVal = checker("X", AngleOfView.X, ANGLEOFVIEW_MIN, ANGLEOFVIEW_MAX) ? AngleOfView.X : ANGLEOFVIEW_DEF.X;
+            int yAngleVal = checker("Y", AngleOfView.Y, ANGLEOFVIEW_MIN, ANGLEOFVIEW_MAX) ? AngleOfView.Y : ANGLEOFVIEW_DEF.Y;
+            AngleOfView = new Point(xAngleVal, yAngleVal);
+            logOut("X", xAngleVal);
+            logOut("Y", yAngleVal);
 
             CropAdjust = checker("CropAdjust", CropAdjust, CROP_ADJUST_MIN, CROP_ADJUST_MAX) ? CropAdjust : CROP_ADJUST_DEF;
             logOut("CropAdjust", CropAdjust);

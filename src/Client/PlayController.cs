@@ -15,8 +15,8 @@ namespace TelraDex.Client
     {
         private BitmapVideoSource _bitmapVideoSource;
         BitmapVideoSource _bitmapVideoSourceNext;
-        public delegate bool ImageProcessingFunc_Delegate(out IntPtr dstImg, out System.Drawing.Size dstSize, IntPtr srcImg, System.Drawing.Size srSize);
-        public delegate void ShowMessageFunc_Delegate(ErrorMessageManager.ShowMessageType messgaeType, System.Action action = null, string title = "", string message = "");
+        public delegate bool ImageProcessingFunc_Delegate(out IntPtr dstImg, out System.Drawing.Size dstSize, IntPtr srcImg, System.Drawing.Size srcSize);
+        public delegate void ShowMessageFunc_Delegate(ErrorMessageManager.ShowMessageType messageType, System.Action action = null, string title = "", string message = "");
         public ImageProcessingFunc_Delegate ImageProcessingFunc;
         public ShowMessageFunc_Delegate ShowMessageFunc;
         DateTime _nextToFetchTime;
@@ -87,7 +87,7 @@ namespace TelraDex.Client
         private bool _networkConnection = true;
         FpsMeasurement _fpsMeasure = new FpsMeasurement();
         public event EventHandler<UpdateBmpEventArgs> UpdateBmpEvent;
-        public event EventHandler<UpdateBmpFishEyeContorllEventArgs> UpdateBmpFishEyeControllEvent;
+        public event EventHandler<UpdateBmpFishEyeControlEventArgs> UpdateBmpFishEyeControlEvent;
         public event EventHandler<NetworkErrorEventArgs> NetworkErrorEvent;
 
         public void UpdateRequest(DateTime time)
@@ -450,7 +450,7 @@ namespace TelraDex.Client
                             {
                                 if (_stop == false)
                                 {
-                                    UpdateBmpFishEyeControllEvent?.Invoke(this, new UpdateBmpFishEyeContorllEventArgs(newBitmap));
+                                    UpdateBmpFishEyeControlEvent?.Invoke(this, new UpdateBmpFishEyeControlEventArgs(newBitmap));
                                 }
                             }
                         });

@@ -53,7 +53,7 @@ namespace TelraDex.Client
         #region Public methods
 
         /// <summary>
-        /// Initialisze
+        /// Initialize
         /// </summary>
         /// <param name="viewItemInstance"></param>
         /// <param name="window"></param>

@@ -72,7 +72,7 @@ namespace TelraDex.Client
 		/// <summary>
 		/// 設置方法用メニュー
 		/// </summary>
-		private ContextMenu _InstallationMenu;
+		private ContextMenu _installationMenu;
 		/// <summary>
 		/// 魚眼コントロール
 		/// </summary>
@@ -408,9 +408,9 @@ namespace TelraDex.Client
 			{
 				this._dewarpStyleMenu.IsOpen = false;
 			}
-			if (this._InstallationMenu != null)
+			if (this._installationMenu != null)
 			{
-				this._InstallationMenu.IsOpen = false;
+				this._installationMenu.IsOpen = false;
 			}
 			// コントローラ終了
 			this._liveController.CloseSession();
@@ -726,7 +726,7 @@ namespace TelraDex.Client
 				else
 				{
 					this._liveController.CloseSession();
-					this._liveController.RedrawImagDefault();
+					this._liveController.RedrawImageDefault();
 					this._playController.CloseSession();
 
 					// コントローラメインウィンドウで画面を監視している場合は操作不可にする
@@ -836,7 +836,7 @@ namespace TelraDex.Client
 			{
 				//ライブ終了
 				this._liveController.CloseSession();
-				this._liveController.RedrawImagDefault();
+				this._liveController.RedrawImageDefault();
 				//再生開始
 				this._playController.OpenSession(_dataManagement.SelectedCamera);
 			}
@@ -896,13 +896,13 @@ namespace TelraDex.Client
 				if (form.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 				{
 					this._dataManagement.SelectedCamera = form.SelectedItem;
-					this._dataManagement.ResetPropaty();
+					this._dataManagement.ResetProperty();
 					UpdateEleZoomSettings();
 					UpdateSettings();
 					ChangeMouseFunc(_dataManagement.FishEyeDecodeMode);
 					if (this._fisheyeControl != null)
 					{
-						ChangeFisyEyeDisplay(_dataManagement.FishEyeDecodeMode);
+						ChangeFishEyeDisplay(_dataManagement.FishEyeDecodeMode);
 					}
 					this._liveController.CloseSession();
 					this._playController.CloseSession();
@@ -966,7 +966,7 @@ namespace TelraDex.Client
 			string outputString = GetOutputString(e.Fps, e.OriginalSize, this._cuttingImageSize, e.HardwareDecodingStatus);
 
 			// 縮小画像フラグ
-			bool isReductImage = false;
+			bool isReducedImage = false;
 
 			// DewarpPlugin内の画像サイズを縮小
 			if ((e.Bmp.Width * e.Bmp.Height) > (viewAreaPanel.ActualWidth * viewAreaPanel.ActualHeight))
@@ -989,7 +989,7 @@ namespace TelraDex.Client
 				// 表示用画像にリサイズ
 				bmp = new System.Drawing.Bitmap(bmp, new System.Drawing.Size((int)(bmp.Width * ratio), (int)(bmp.Height * ratio)));
 				// 縮小フラグを有効に
-				isReductImage = true;
+				isReducedImage = true;
 			}
 
 			if (((this._dataManagement.FishEyeDecodeMode == Common.FishEyeDecodeMode.Panorama) && Zoom.IsZoomValue(_dataManagement.RatioPanorama))
@@ -1019,7 +1019,7 @@ namespace TelraDex.Client
 				{
 					var imageSource = Common.ToImageSource(croppedBitmap, this.Dispatcher.CheckAccess());
 					// 使用した画像のDispose処理
-					if ((isReductImage == true) && (bmp != null))
+					if ((isReducedImage == true) && (bmp != null))
 					{
 						bmp.Dispose();
 						bmp = null;
@@ -1052,7 +1052,7 @@ namespace TelraDex.Client
 				{
 					double widthRatio = (double)this.viewAreaPanel.ActualWidth / (double)bmp.Width;
 					double heightRatio = (double)this.viewAreaPanel.ActualHeight / (double)bmp.Height;
-					double ratio = !isReductImage ? Math.Min(widthRatio, heightRatio) : 1;
+					double ratio = !isReducedImage ? Math.Min(widthRatio, heightRatio) : 1;
 					// Threadで使用しているので変数に代入する
 					float squareSideLength = (float)(Constants.FRAME_SIZE / ratio);
 					bmp = Common.DrawingSelectFrame(bmp, squareSideLength, this._frameNo);
@@ -1062,7 +1062,7 @@ namespace TelraDex.Client
 				var imageSource = Common.ToImageSource(bmp, this.Dispatcher.CheckAccess());
 
 				// 使用した画像のDispose処理
-				if ((isReductImage == true) && (bmp != null))
+				if ((isReducedImage == true) && (bmp != null))
 				{
 					bmp.Dispose();
 					bmp = null;
@@ -1173,7 +1173,7 @@ namespace TelraDex.Client
 					else
 					{
 						System.Drawing.Size cropSize = Common.GetCropSize(fishEyeDecodeMode, srcSize);
-						if (_dewarp.CorrectionExcution(ref dstImg, ref dstSize, cropSize, fishEyeDecodeMode, cropAdjust) == 0)
+						if (_dewarp.CorrectionExecution(ref dstImg, ref dstSize, cropSize, fishEyeDecodeMode, cropAdjust) == 0)
 						{
 							retVal = true;
 						}
@@ -1542,7 +1542,7 @@ namespace TelraDex.Client
 			ChangeMouseFunc(_dataManagement.FishEyeDecodeMode);
 			if (this._fisheyeControl != null)
 			{
-				ChangeFisyEyeDisplay(_dataManagement.FishEyeDecodeMode);
+				ChangeFishEyeDisplay(_dataManagement.FishEyeDecodeMode);
 			}
 		}
 
@@ -2682,11 +2682,11 @@ namespace TelraDex.Client
 			}
 
 			// メニュー作成
-			if (this._InstallationMenu == null)
+			if (this._installationMenu == null)
 			{
-				this._InstallationMenu = CreateInstallationStyleMenu();
+				this._installationMenu = CreateInstallationStyleMenu();
 			}
-			foreach (var item in this._InstallationMenu.Items.OfType<MenuItem>())
+			foreach (var item in this._installationMenu.Items.OfType<MenuItem>())
 			{
 				// チェックマークの入れ替え
 				item.IsChecked = (string)item.Header == EnumEx.ToStringFromEnum(_dataManagement.InstallationStyle);
@@ -2708,7 +2708,7 @@ namespace TelraDex.Client
 				}
 			}
 			// 魚眼切替手段の表示
-			this._InstallationMenu.IsOpen = true;
+			this._installationMenu.IsOpen = true;
 		}
 
 		/// <summary>
@@ -2776,12 +2776,12 @@ namespace TelraDex.Client
 		private ContextMenu CreateInstallationStyleMenu()
 		{
 			// 魚眼切替を行うメニューを表示
-			ContextMenu InstallationMenu = new ContextMenu();
+			ContextMenu installationMenu = new ContextMenu();
 			// メニューの親を表示
 			Action<object, Common.InstallationStyle> action = (sender, mode) =>
 			{
 				// メニューのチェックマークを切り替え
-				foreach (var item in InstallationMenu.Items)
+				foreach (var item in installationMenu.Items)
 				{
 					if (item != sender)
 					{
@@ -2813,16 +2813,16 @@ namespace TelraDex.Client
 					action(sender, installationType);
 				};
 				item.IsCheckable = true;
-				InstallationMenu.Items.Add(item);
+				installationMenu.Items.Add(item);
 			}
 
 			// Menu表示位置
-			InstallationMenu.PlacementTarget = this.contextTarget;
-			InstallationMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Top;
-			InstallationMenu.Width = Constants.TOOLBAR_MENU_SIZE;
-			InstallationMenu.HorizontalOffset = Constants.TOOLBAR_MENU_SIZE * -1;
+			installationMenu.PlacementTarget = this.contextTarget;
+			installationMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Top;
+			installationMenu.Width = Constants.TOOLBAR_MENU_SIZE;
+			installationMenu.HorizontalOffset = Constants.TOOLBAR_MENU_SIZE * -1;
 
-			return InstallationMenu;
+			return installationMenu;
 		}
 
 		#endregion Menu処理
@@ -2839,10 +2839,10 @@ namespace TelraDex.Client
 			{
 				// ViewItemのサイズと切り出し解像度を設定
 				Size viewItemSize = new Size(this.viewAreaPanel.ActualWidth, this.viewAreaPanel.ActualHeight);
-				System.Drawing.Size receivedImgaeSize = new System.Drawing.Size((int)this._dataManagement.ReceivedImageSize.Width, (int)this._dataManagement.ReceivedImageSize.Height);
+				System.Drawing.Size receivedImageSize = new System.Drawing.Size((int)this._dataManagement.ReceivedImageSize.Width, (int)this._dataManagement.ReceivedImageSize.Height);
 				{
 					// ２重パノラマの切り出し座標系のSizeを取得する
-					System.Drawing.Size cropSize = Common.GetCropSize(Common.FishEyeDecodeMode.WPanorama, receivedImgaeSize);
+					System.Drawing.Size cropSize = Common.GetCropSize(Common.FishEyeDecodeMode.WPanorama, receivedImageSize);
 					// SetImageSizeを呼び出せるようにSize型に変換
 					Size imageSize = new Size(cropSize.Width, cropSize.Height);
 
@@ -2854,7 +2854,7 @@ namespace TelraDex.Client
 				}
 				{
 					// パノラマの切り出し座標系のSizeを取得する
-					System.Drawing.Size cropSize = Common.GetCropSize(Common.FishEyeDecodeMode.Panorama, receivedImgaeSize);
+					System.Drawing.Size cropSize = Common.GetCropSize(Common.FishEyeDecodeMode.Panorama, receivedImageSize);
 					// SetImageSizeを呼び出せるようにSize型に変換
 					Size imageSize = new Size(cropSize.Width, cropSize.Height);
 
@@ -3001,10 +3001,10 @@ namespace TelraDex.Client
 						FishEyeControlSetting();
 
 						// イベント登録
-						_liveController.UpdateBmpFishEyeControllEvent += UpdateBmpToFisheyeControllEvent;
-						_playController.UpdateBmpFishEyeControllEvent += UpdateBmpToFisheyeControllEvent;
+						_liveController.UpdateBmpFishEyeControlEvent += UpdateBmpToFisheyeControlEvent;
+						_playController.UpdateBmpFishEyeControlEvent += UpdateBmpToFisheyeControlEvent;
 						this._fisheyeControl.Closed += FishEyeControlClosedFunc;
-						this._fisheyeControl.ChangeFrameNoFromFishEyeContorlEvent += ChangeFrameNoFromFishEyeContorlEvent;
+						this._fisheyeControl.ChangeFrameNoFromFishEyeControlEvent += ChangeFrameNoFromFishEyeControlEvent;
 						this._fisheyeControl.MouseUpFunc = FishEyeControlMove;
 						this._fisheyeControl.CanLeftButtonDownFunc = IsDewarpTask;
 						try
@@ -3039,7 +3039,7 @@ namespace TelraDex.Client
 			// 魚眼コントロールへ現在のフレーム番号を渡す
 			this._fisheyeControl.ChangeColorOfFrameNo(this._frameNo);
 			//魚眼コントロールのイレギュラーズーム選択変化
-			this._fisheyeControl.ChangeVisiblityOfFrameNo(this._dataManagement.FishEyeDecodeMode);
+			this._fisheyeControl.ChangeVisibilityOfFrameNo(this._dataManagement.FishEyeDecodeMode);
 		}
 
 		/// <summary>
@@ -3060,7 +3060,7 @@ namespace TelraDex.Client
 		/// 魚眼切替に対して魚眼コントローラー表示切替
 		/// </summary>
 		/// <param name="decodeMode"></param>
-		private void ChangeFisyEyeDisplay(Common.FishEyeDecodeMode decodeMode)
+		private void ChangeFishEyeDisplay(Common.FishEyeDecodeMode decodeMode)
 		{
 			if (decodeMode == Common.FishEyeDecodeMode.Crop1PTZ_A
 										 || decodeMode == Common.FishEyeDecodeMode.Crop4PTZ)
@@ -3081,12 +3081,12 @@ namespace TelraDex.Client
 		private void FishEyeControlClosedFunc(object sender, EventArgs e)
 		{
 			//魚眼コントローラ終了
-			_liveController.UpdateBmpFishEyeControllEvent -= UpdateBmpToFisheyeControllEvent;
-			_playController.UpdateBmpFishEyeControllEvent -= UpdateBmpToFisheyeControllEvent;
+			_liveController.UpdateBmpFishEyeControlEvent -= UpdateBmpToFisheyeControlEvent;
+			_playController.UpdateBmpFishEyeControlEvent -= UpdateBmpToFisheyeControlEvent;
 			if (this._fisheyeControl != null)
 			{
 				this._fisheyeControl.Closed -= FishEyeControlClosedFunc;
-				this._fisheyeControl.ChangeFrameNoFromFishEyeContorlEvent -= ChangeFrameNoFromFishEyeContorlEvent;
+				this._fisheyeControl.ChangeFrameNoFromFishEyeControlEvent -= ChangeFrameNoFromFishEyeControlEvent;
 				this._fisheyeControl = null;
 			}
 		}
@@ -3096,7 +3096,7 @@ namespace TelraDex.Client
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void UpdateBmpToFisheyeControllEvent(object sender, UpdateBmpFishEyeContorllEventArgs e)
+		private void UpdateBmpToFisheyeControlEvent(object sender, UpdateBmpFishEyeControlEventArgs e)
 		{
 			// スレッドのスタックを避ける為Nullだったら処理を行なわない
 			if (this.Dispatcher.CheckAccess())
@@ -3172,7 +3172,7 @@ namespace TelraDex.Client
 						DewarpPluginDefinition.CommonLogInstance.WriteError(
 											int.Parse(this._dataManagement.ViewItemManager.FQID.ObjectIdString),
 											CommonLog.OutputType.Error,
-											"UpdateBmpToFisheyeControllEvent：" + ex.Message + "\n" + ex.StackTrace);
+											"UpdateBmpToFisheyeControlEvent：" + ex.Message + "\n" + ex.StackTrace);
 					}
 				}
 			}
@@ -3180,7 +3180,7 @@ namespace TelraDex.Client
 			{
 				InvokeCancellableTask(() =>
 						{
-							UpdateBmpToFisheyeControllEvent(sender, e);
+							UpdateBmpToFisheyeControlEvent(sender, e);
 						},
 						this._canceler.Token);
 			}
@@ -3191,7 +3191,7 @@ namespace TelraDex.Client
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void ChangeFrameNoFromFishEyeContorlEvent(object sender, ChangeFrameNoFromFishEyeContorlEventArgs e)
+		private void ChangeFrameNoFromFishEyeControlEvent(object sender, ChangeFrameNoFromFishEyeControlEventArgs e)
 		{
 			// 処理中はreturn
 			if (IsDewarpTask())

@@ -36,7 +36,7 @@ namespace TelraDex.Tests
 
         private int Correct(Common.FishEyeDecodeMode mode)
         {
-            return _dewarp.CorrectionExcution(ref _dst, ref _dstSize, Common.GetCropSize(mode, _fisheye.Size), mode, 0);
+            return _dewarp.CorrectionExecution(ref _dst, ref _dstSize, Common.GetCropSize(mode, _fisheye.Size), mode, 0);
         }
 
         private uint Output(double x, double y) => Fisheye.PixelOf(_dst, _dstSize, (int)x, (int)y);

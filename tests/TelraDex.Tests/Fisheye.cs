@@ -103,7 +103,7 @@ namespace TelraDex.Tests
                 _initCropPositionReset = false;
             }
             return _dewarp.SetCorrectionParam(srcImg, srcSize, Common.InstallationStyle.Ceiling, 1, 90, 90, -2, -2) == 0
-                && _dewarp.CorrectionExcution(ref dstImg, ref dstSize, Common.GetCropSize(MODE, srcSize), MODE, 2) == 0;
+                && _dewarp.CorrectionExecution(ref dstImg, ref dstSize, Common.GetCropSize(MODE, srcSize), MODE, 2) == 0;
         }
     }
 

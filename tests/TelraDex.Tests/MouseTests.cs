@@ -44,7 +44,7 @@ namespace TelraDex.Tests
                 IntPtr dst = IntPtr.Zero;
                 System.Drawing.Size dstSize = System.Drawing.Size.Empty;
                 dewarp.SetCorrectionParam(fisheye.Pixels, fisheye.Size, Common.InstallationStyle.Ceiling, 0, 90, 90, -2, -2);
-                dewarp.CorrectionExcution(ref dst, ref dstSize, fisheye.Size, Common.FishEyeDecodeMode.Crop1PTZ_A, 2);
+                dewarp.CorrectionExecution(ref dst, ref dstSize, fisheye.Size, Common.FishEyeDecodeMode.Crop1PTZ_A, 2);
                 Point before = dewarp.GetParamCroppingPosition(1, out _);
 
                 Assert.True(PanTilt.GetPTZParam(new Point(100, 20), dewarp, 1, out Point start, out Point end));

@@ -64,7 +64,7 @@ namespace TelraDex.Tests
             LiveController live = new LiveController { ImageProcessingFunc = _join.Convert, ShowMessageFunc = (type, action, title, text) => _messages.Add(type) };
             var raw = new BlockingCollection<Size>();
             live.UpdateBmpEvent += OnFrame;
-            live.UpdateBmpFishEyeControllEvent += (sender, e) => raw.Add(e.Bmp.Size);
+            live.UpdateBmpFishEyeControlEvent += (sender, e) => raw.Add(e.Bmp.Size);
             live.NetworkErrorEvent += (sender, e) => _networkErrors.Release();
             live.OpenSession(camera);
             try

@@ -132,11 +132,11 @@ namespace TelraDex.Client.Dewarp
 		/// <summary>
 		/// 補正の実行
 		/// </summary>
-		public int CorrectionExcution(ref IntPtr dstImg, ref Size dstSize, Size cropSize, Common.FishEyeDecodeMode mode, int cropAdjust)
+		public int CorrectionExecution(ref IntPtr dstImg, ref Size dstSize, Size cropSize, Common.FishEyeDecodeMode mode, int cropAdjust)
 		{
 			if (_srcImg == IntPtr.Zero)
 			{
-				return Fail(InternalError.NoImageErr, "CorrectionExcution：No image has been set.");
+				return Fail(InternalError.NoImageErr, "CorrectionExecution：No image has been set.");
 			}
 
 			bool isWall = _installationStyle == Common.InstallationStyle.Wall;
@@ -144,7 +144,7 @@ namespace TelraDex.Client.Dewarp
 				|| (mode == Common.FishEyeDecodeMode.Panorama && isWall)
 				|| (mode == Common.FishEyeDecodeMode.WPanorama && !isWall)))
 			{
-				return Fail(InternalError.ConditionErr, $"CorrectionExcution：{mode} is not supported for {_installationStyle}.",
+				return Fail(InternalError.ConditionErr, $"CorrectionExecution：{mode} is not supported for {_installationStyle}.",
 					ErrorMessageManager.ShowMessageType.DewarpStyleError);
 			}
 
