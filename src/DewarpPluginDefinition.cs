@@ -83,9 +83,9 @@ namespace TelraDex
             }.Build();
             if (readError != null)
             {
-                CommonLogInstance.WriteError(0, CommonLog.OutputType.Error, readError);
+                CommonLogInstance.WriteLog(0, CommonLog.OutputType.Error, readError);
             }
-            settings.CheckAndCorrection((type, message) => CommonLogInstance.WriteError(0, type, message));
+            settings.CheckAndCorrection((type, message) => CommonLogInstance.WriteLog(0, type, message));
 
             _viewItemPlugins.Add(new DewarpPluginViewItemPlugin());
             foreach (DewarpPluginViewItemToolbarPlugin.ToolBarItemType type in Enum.GetValues(typeof(DewarpPluginViewItemToolbarPlugin.ToolBarItemType)))

@@ -91,7 +91,7 @@ namespace TelraDex.Client
 		/// <summary>
 		/// aがbより許容範囲を超えて大きいか
 		/// </summary>
-		public static bool AreEqualThan(double a, double b, double tolerance = 1e-5)
+		public static bool IsGreaterThan(double a, double b, double tolerance = 1e-5)
 		{
 			return a - b > tolerance;
 		}

@@ -538,30 +538,30 @@ namespace TelraDex.Client
         private void LoadProperty()
         {
             // Common Property
-            string fqidRaw = string.Empty;
-            fqidRaw = GetProperty(ClientControl.EmbeddedCameraFQIDProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            string rawValue = string.Empty;
+            rawValue = GetProperty(ClientControl.EmbeddedCameraFQIDProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
-                FQID fqID = new FQID(fqidRaw);
+                FQID fqID = new FQID(rawValue);
                 _selectedCamera = Configuration.Instance.GetItem(fqID);
             }
 
-            fqidRaw = GetProperty(FishEyeDecodeModeProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(FishEyeDecodeModeProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
-                Enum.TryParse(fqidRaw, out _fishEyeDecodeMode);
+                Enum.TryParse(rawValue, out _fishEyeDecodeMode);
             }
-            fqidRaw = GetProperty(InstallationStyleProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(InstallationStyleProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
-                Enum.TryParse(fqidRaw, out _installationStyle);
+                Enum.TryParse(rawValue, out _installationStyle);
             }
-            fqidRaw = GetProperty(ReceivedImageSizeProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(ReceivedImageSizeProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
                 try
                 {
-                    _receivedImageSize = Size.Parse(fqidRaw);
+                    _receivedImageSize = Size.Parse(rawValue);
                 }
                 catch (Exception)
                 {
@@ -571,48 +571,48 @@ namespace TelraDex.Client
 
             #region Point Property
 
-            fqidRaw = GetProperty(CutPosAProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(CutPosAProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
                 try
                 {
-                    _cutPosA = Point.Parse(fqidRaw);
+                    _cutPosA = Point.Parse(rawValue);
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            fqidRaw = GetProperty(CutPosBProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(CutPosBProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
                 try
                 {
-                    _cutPosB = Point.Parse(fqidRaw);
+                    _cutPosB = Point.Parse(rawValue);
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            fqidRaw = GetProperty(CutPosCProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(CutPosCProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
                 try
                 {
-                    _cutPosC = Point.Parse(fqidRaw);
+                    _cutPosC = Point.Parse(rawValue);
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            fqidRaw = GetProperty(CutPosDProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(CutPosDProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
                 try
                 {
-                    _cutPosD = Point.Parse(fqidRaw);
+                    _cutPosD = Point.Parse(rawValue);
                 }
                 catch (Exception)
                 {
@@ -623,84 +623,84 @@ namespace TelraDex.Client
 
             #region Double Property
 
-            fqidRaw = GetProperty(StartAngleWPanoramaProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(StartAngleWPanoramaProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(fqidRaw, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _startAngleWPanorama);
+                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _startAngleWPanorama);
             }
 
-            fqidRaw = GetProperty(Ratio1PtzProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(Ratio1PtzProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(fqidRaw, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio1Ptz);
+                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio1Ptz);
             }
 
-            fqidRaw = GetProperty(Ratio4PtzAProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(Ratio4PtzAProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(fqidRaw, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzA);
+                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzA);
             }
 
-            fqidRaw = GetProperty(Ratio4PtzBProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(Ratio4PtzBProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(fqidRaw, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzB);
+                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzB);
             }
 
-            fqidRaw = GetProperty(Ratio4PtzCProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(Ratio4PtzCProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(fqidRaw, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzC);
+                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzC);
             }
 
-            fqidRaw = GetProperty(Ratio4PtzDProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(Ratio4PtzDProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(fqidRaw, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzD);
+                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzD);
             }
 
-            fqidRaw = GetProperty(RatioPanoramaProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(RatioPanoramaProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(fqidRaw, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratioPanorama);
+                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratioPanorama);
             }
 
-            fqidRaw = GetProperty(RatioWPanoramaProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(RatioWPanoramaProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(fqidRaw, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratioWPanorama);
+                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratioWPanorama);
             }
 
             #endregion Double Property
 
             #region Point Property
 
-            fqidRaw = GetProperty(CutPosPanoramaProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(CutPosPanoramaProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
                 try
                 {
-                    _cutPosPanorama = Point.Parse(fqidRaw);
+                    _cutPosPanorama = Point.Parse(rawValue);
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            fqidRaw = GetProperty(CutPosWPanoramaProperty);
-            if (!string.IsNullOrEmpty(fqidRaw))
+            rawValue = GetProperty(CutPosWPanoramaProperty);
+            if (!string.IsNullOrEmpty(rawValue))
             {
                 try
                 {
-                    _cutPosWPanorama = Point.Parse(fqidRaw);
+                    _cutPosWPanorama = Point.Parse(rawValue);
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            fqidRaw = GetProperty(FishEyeSeamLessCountProperty);
-            if (!string.IsNullOrEmpty(fqidRaw) && int.TryParse(fqidRaw, out _fishEyeSeamLessCount))
+            rawValue = GetProperty(FishEyeSeamLessCountProperty);
+            if (!string.IsNullOrEmpty(rawValue) && int.TryParse(rawValue, out _fishEyeSeamLessCount))
             {
                 int cnt = DewarpPluginDefinition.OptionSettingInstance.FishEye.WheelZoomStep;
                 if (_fishEyeSeamLessCount > cnt) { _fishEyeSeamLessCount = cnt; }

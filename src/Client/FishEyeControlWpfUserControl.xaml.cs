@@ -54,7 +54,7 @@ namespace TelraDex.Client
 
         public event EventHandler<ChangeFrameNoFromFishEyeControlEventArgs> ChangeFrameNoFromFishEyeControlEvent;
         public delegate bool MouseDownFunc_Delegate();
-        public MouseDownFunc_Delegate CanLeftButtonDownFunc;
+        public MouseDownFunc_Delegate IsDewarpTaskFunc;
         public delegate void MouseClickFunc_Delegate(Point mouseClickPos);
         public MouseClickFunc_Delegate MouseUpFunc;
         public FishEyeControlWpfUserControl()
@@ -173,7 +173,7 @@ namespace TelraDex.Client
 
         private void area_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (this.CanLeftButtonDownFunc == null || this.CanLeftButtonDownFunc())
+            if (this.IsDewarpTaskFunc == null || this.IsDewarpTaskFunc())
             {
                 return;
             }

@@ -1432,12 +1432,12 @@ namespace TelraDex.Client
 					}
 
 					//-1はおかしい動きになるので2πに補正する
-					if (Common.AreEqualThan(posX, 2 * Math.PI))
+					if (Common.IsGreaterThan(posX, 2 * Math.PI))
 					{
 						posX -= (2 * Math.PI);
 					}
 					//0もおかしい動きになるので2πに補正する
-					else if (Common.AreEqualThan(0, posX))
+					else if (Common.IsGreaterThan(0, posX))
 					{
 						posX += (2 * Math.PI);
 					}
@@ -2480,12 +2480,12 @@ namespace TelraDex.Client
 					}
 
 					//-1はおかしい動きになるので2πに補正する
-					if (Common.AreEqualThan(posX, 2 * Math.PI))
+					if (Common.IsGreaterThan(posX, 2 * Math.PI))
 					{
 						posX -= (2 * Math.PI);
 					}
 					//0もおかしい動きになるので2πに補正する
-					else if (Common.AreEqualThan(0, posX))
+					else if (Common.IsGreaterThan(0, posX))
 					{
 						posX += (2 * Math.PI);
 					}
@@ -3006,7 +3006,7 @@ namespace TelraDex.Client
 						this._fisheyeControl.Closed += FishEyeControlClosedFunc;
 						this._fisheyeControl.ChangeFrameNoFromFishEyeControlEvent += ChangeFrameNoFromFishEyeControlEvent;
 						this._fisheyeControl.MouseUpFunc = FishEyeControlMove;
-						this._fisheyeControl.CanLeftButtonDownFunc = IsDewarpTask;
+						this._fisheyeControl.IsDewarpTaskFunc = IsDewarpTask;
 						try
 						{
 							// Show表示
@@ -3017,7 +3017,7 @@ namespace TelraDex.Client
 						catch (InvalidOperationException ex)
 						{
 							// イベントリソース解除
-							DewarpPluginDefinition.CommonLogInstance.WriteError(
+							DewarpPluginDefinition.CommonLogInstance.WriteLog(
 								int.Parse(this._dataManagement.ViewItemManager.FQID.ObjectIdString),
 								TelraDex.Client.Log.CommonLog.OutputType.Error,
 								"ShowFishEyeControl：" + ex.Message + "\n" + ex.StackTrace);
@@ -3169,7 +3169,7 @@ namespace TelraDex.Client
 					}
 					catch (Exception ex)
 					{
-						DewarpPluginDefinition.CommonLogInstance.WriteError(
+						DewarpPluginDefinition.CommonLogInstance.WriteLog(
 											int.Parse(this._dataManagement.ViewItemManager.FQID.ObjectIdString),
 											CommonLog.OutputType.Error,
 											"UpdateBmpToFisheyeControlEvent：" + ex.Message + "\n" + ex.StackTrace);

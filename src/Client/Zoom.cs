@@ -42,7 +42,7 @@ namespace TelraDex.Client
 
         public static bool IsZoomValue(double ratio)
         {
-            if (Common.AreEqualThan(ratio, 1.0, 1e-05))
+            if (Common.IsGreaterThan(ratio, 1.0, 1e-05))
             {
                 return true;
             }

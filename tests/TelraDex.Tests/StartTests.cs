@@ -123,12 +123,12 @@ namespace TelraDex.Tests
             CommonLog log = new CommonLogBuilder { OutputLevel = "101", OutputDirectory = folder, MaxFileCount = 3, MaxFileLength = 400, WillOpen = true }.Build();
             try
             {
-                Assert.True(log.WriteError(2, CommonLog.OutputType.Error, "first"));
-                Assert.True(log.WriteError(2, CommonLog.OutputType.Warning, "masked out"));
-                Assert.True(log.WriteError(3, CommonLog.OutputType.Information, "second\n"));
+                Assert.True(log.WriteLog(2, CommonLog.OutputType.Error, "first"));
+                Assert.True(log.WriteLog(2, CommonLog.OutputType.Warning, "masked out"));
+                Assert.True(log.WriteLog(3, CommonLog.OutputType.Information, "second\n"));
                 for (int i = 0; i < 40 && log.IsOpened; i++)
                 {
-                    log.WriteError(1, CommonLog.OutputType.Error, new string('x', 50));
+                    log.WriteLog(1, CommonLog.OutputType.Error, new string('x', 50));
                 }
 
                 Assert.False(log.IsOpened);

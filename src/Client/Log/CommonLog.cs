@@ -90,7 +90,7 @@ namespace TelraDex.Client.Log
 		/// <param name="message"></param>
 		/// <returns></returns>
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		public bool WriteError(int viewNumber, OutputType type, String message)
+		public bool WriteLog(int viewNumber, OutputType type, String message)
 		{
 			if (!IsOpened)
 			{

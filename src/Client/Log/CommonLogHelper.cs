@@ -29,7 +29,7 @@ namespace TelraDex.Client.Log
 				int.TryParse(_ownerItem.Name, out viewNumber);
 
 				//ログ出力
-				DewarpPluginDefinition.CommonLogInstance.WriteError(viewNumber, type, str);
+				DewarpPluginDefinition.CommonLogInstance.WriteLog(viewNumber, type, str);
 			}
 		}
 	}
