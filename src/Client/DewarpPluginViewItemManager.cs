@@ -538,8 +538,7 @@ namespace TelraDex.Client
         private void LoadProperty()
         {
             // Common Property
-            string rawValue = string.Empty;
-            rawValue = GetProperty(ClientControl.EmbeddedCameraFQIDProperty);
+            string rawValue = GetProperty(ClientControl.EmbeddedCameraFQIDProperty);
             if (!string.IsNullOrEmpty(rawValue))
             {
                 FQID fqID = new FQID(rawValue);

@@ -222,10 +222,9 @@ namespace TelraDex.Client
             double base_distance = 0;
             if (sortList.Any())
             {
-                var max_zindex_elem = (from elm in sortList
-                                       orderby Panel.GetZIndex(elm) descending
-                                       select elm).Max(elm => elm.Margin.Left);
-                base_distance = max_zindex_elem;
+                base_distance = (from elm in sortList
+                                 orderby Panel.GetZIndex(elm) descending
+                                 select elm).Max(elm => elm.Margin.Left);
             }
 
             base_distance += DISP_OFFSET;

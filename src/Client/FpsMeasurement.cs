@@ -38,7 +38,7 @@ namespace TelraDex.Client
                 {
                     _frameCountQueue.Dequeue();
                 }
-                var time = (decimal)elapsedTime / new decimal(10000, 0, 0, false, 1);
+                var time = elapsedTime / 1000.0m;
                 _frameCountQueue.Enqueue(_counter / time);
 
                 _fps = _frameCountQueue.Select((elm, i) => new { fps = elm, index = i }).Where(elm => elm.index >= _frameCountQueue.Count - Sampling).Select(elm => elm.fps).Average();

@@ -294,7 +294,6 @@ namespace TelraDex.Client
             int srcWidth = width;
             int srcHeight = height;
             int srcStride = stride;
-            string srcHardwareDecodingStatus = hardwareDecodingStatus;
             Size fisheyeBmpSize = new Size(width, height);
 
             bool canStretch = true;
@@ -337,7 +336,7 @@ namespace TelraDex.Client
                 processingTimes[1] = m_sw.ElapsedMilliseconds;
                 m_sw.Restart();
 
-                UpdateBmpEvent?.Invoke(this, new UpdateBmpEventArgs(bitmap, _fpsMeasure.Fps, srcHardwareDecodingStatus, fisheyeBmpSize));
+                UpdateBmpEvent?.Invoke(this, new UpdateBmpEventArgs(bitmap, _fpsMeasure.Fps, hardwareDecodingStatus, fisheyeBmpSize));
 
                 processingTimes[2] = m_sw.ElapsedMilliseconds;
                 m_sw.Restart();

@@ -44,7 +44,7 @@ namespace TelraDex.Client
     public class DewarpSettings
     {
         private readonly int CAMERA_PROJECTION_DEF = 1;
-        private readonly int CAMERA_PROJECTION_MIN;
+        private readonly int CAMERA_PROJECTION_MIN = 0;
         private readonly int CAMERA_PROJECTION_MAX = 4;
 
         private readonly Point CENTER_POSITION_DEF = new Point(-2, -2);
@@ -56,7 +56,7 @@ namespace TelraDex.Client
         private readonly int ANGLEOFVIEW_MAX = 135;
 
         private readonly int CROP_ADJUST_DEF = 2;
-        private readonly int CROP_ADJUST_MIN;
+        private readonly int CROP_ADJUST_MIN = 0;
         private readonly int CROP_ADJUST_MAX = 4;
 
         private readonly decimal WHEEL_ZOOM_COEFF_DEF = 1.10m;

@@ -42,7 +42,6 @@ namespace TelraDex.Client
             bool isSuccess = true;
 
             //開始位置の保存
-            startPosition = new System.Windows.Point();
             endPosition = new System.Windows.Point();
             startPosition = dewarp.GetParamCroppingPosition(cropping_no, out isSuccess);
             if (isSuccess == false)
@@ -76,10 +75,6 @@ namespace TelraDex.Client
         public static void GetDoublePanoramaParam(double areaWidth, System.Windows.Point mouseClickPos, Dewarp.Dewarp dewarp, out double startAngle, out double centerAngle, out double viewAngle, out double cuttingAngle)
         {
             //開始角度の保存
-            startAngle = 0.0;
-            centerAngle = 0.0;
-            viewAngle = 0.0;
-            cuttingAngle = 0.0;
             dewarp.GetParamDoublePanoramaPositionRad(out startAngle, out centerAngle, out viewAngle);
 
             cuttingAngle = Common.Convert180Degree(mouseClickPos.X, areaWidth);
@@ -92,7 +87,6 @@ namespace TelraDex.Client
             {
                 cuttingAngle = cuttingAngle + 2.0 * Math.PI;
             }
-            return;
         }
 
         public static System.Windows.Point ConvertCrop4Position(Common.FrameNo frameNo, double width, double height, System.Windows.Point pos)

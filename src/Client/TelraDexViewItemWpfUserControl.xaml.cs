@@ -971,9 +971,8 @@ namespace TelraDex.Client
 			// DewarpPlugin内の画像サイズを縮小
 			if ((e.Bmp.Width * e.Bmp.Height) > (viewAreaPanel.ActualWidth * viewAreaPanel.ActualHeight))
 			{
-				double ratio = 0.0;
 				// 切り出し画像をViewItemに表示できるサイズへ縮小
-				ratio = viewAreaPanel.ActualWidth / bmp.Width;
+				double ratio = viewAreaPanel.ActualWidth / bmp.Width;
 				// 縦を基準に判定しているViewItemサイズを超えた場合
 				if (bmp.Height * ratio > viewAreaPanel.ActualHeight)
 				{
@@ -1006,8 +1005,8 @@ namespace TelraDex.Client
 				bmp = Common.OverlayString(bmp, outputString);
 
 				// 切り出し領域の画像上での位置を計算する
-				float scaleW = (float)bmp.Width / (float)this._cuttingImageSize.Width;
-				float scaleH = (float)bmp.Height / (float)this._cuttingImageSize.Height;
+				float scaleW = (float)bmp.Width / this._cuttingImageSize.Width;
+				float scaleH = (float)bmp.Height / this._cuttingImageSize.Height;
 				var scaledRect = new RectangleF(
 												(float)tmp.Left * scaleW,
 												((float)tmp.Top * scaleH),
@@ -1050,8 +1049,8 @@ namespace TelraDex.Client
 				// 画像にフレーム番号の黒枠を重ねる
 				if (this._dataManagement.FishEyeDecodeMode == Common.FishEyeDecodeMode.Crop4PTZ)
 				{
-					double widthRatio = (double)this.viewAreaPanel.ActualWidth / (double)bmp.Width;
-					double heightRatio = (double)this.viewAreaPanel.ActualHeight / (double)bmp.Height;
+					double widthRatio = this.viewAreaPanel.ActualWidth / bmp.Width;
+					double heightRatio = this.viewAreaPanel.ActualHeight / bmp.Height;
 					double ratio = !isReducedImage ? Math.Min(widthRatio, heightRatio) : 1;
 					// Threadで使用しているので変数に代入する
 					float squareSideLength = (float)(Constants.FRAME_SIZE / ratio);
@@ -1724,7 +1723,7 @@ namespace TelraDex.Client
 
 			if (_dataManagement.FishEyeSeamLessCount > DewarpPluginViewItemManager.FishEyeSeamLessCount_DEF)
 			{
-				this._dewarpTask = this._dewarpTask = Task.Run(() =>
+				this._dewarpTask = Task.Run(() =>
 				 {
 					 this._liveController.Suspend();
 
@@ -2238,7 +2237,7 @@ namespace TelraDex.Client
 			Tuple<double, double, double> nextAngle = PanTilt.GetRollAngleFromMovement(
 					this.topMidAngle, this.bottomMidAngle, this.midLeftAngle, this.midRightAngle, this.basisPosAngle,
 					moveDistance, this._dataManagement.InstallationStyle,
-					new Size((double)(this._cuttingImageSize.Width / 2), (double)(this._cuttingImageSize.Height / 2)));
+					new Size(this._cuttingImageSize.Width / 2, this._cuttingImageSize.Height / 2));
 			this._dewarpTask = Task.Run(() =>
 			{
 				this._liveController.Suspend();
@@ -3136,12 +3135,11 @@ namespace TelraDex.Client
 						this._fisheyeControl.DecodeMode = this._dataManagement.FishEyeDecodeMode;
 
 						// サイズ調整の為、大きすぎる画像なら小さくする
-						double resizeRatio = 0;
-						resizeRatio = this._fisheyeControl.ImageControl.ActualWidth / (double)squareLength;
+						double resizeRatio = this._fisheyeControl.ImageControl.ActualWidth / squareLength;
 						// 縦を基準に判定しているコントローラサイズを超えた場合
-						if ((double)squareHeight * resizeRatio > this._fisheyeControl.ImageControl.ActualHeight)
+						if (squareHeight * resizeRatio > this._fisheyeControl.ImageControl.ActualHeight)
 						{
-							resizeRatio = this._fisheyeControl.ImageControl.ActualHeight / (double)squareHeight;
+							resizeRatio = this._fisheyeControl.ImageControl.ActualHeight / squareHeight;
 						}
 
 						using (System.Drawing.Bitmap resizeBmp = new System.Drawing.Bitmap(e.Bmp,

@@ -37,12 +37,11 @@ namespace TelraDex.Client
                 //カメラに対してズーム値をセットする
                 dewarp.SetParamZoomRatio((uint)frameNo, (float)zoomRatio);
             }
-            return;
         }
 
         public static bool IsZoomValue(double ratio)
         {
-            if (Common.IsGreaterThan(ratio, 1.0, 1e-05))
+            if (Common.IsGreaterThan(ratio, ZOOM_RATIO_MIN, 1e-05))
             {
                 return true;
             }

@@ -51,25 +51,25 @@ namespace TelraDex.Client.Log
 
 				isSuccess = true;
 			}
-			catch (UnauthorizedAccessException e)
+			catch (UnauthorizedAccessException)
 			{
 			}
-			catch (ArgumentNullException e)
+			catch (ArgumentNullException)
 			{
 			}
-			catch (ArgumentException e)
+			catch (ArgumentException)
 			{
 			}
-			catch (PathTooLongException e)
+			catch (PathTooLongException)
 			{
 			}
-			catch (DirectoryNotFoundException e)
+			catch (DirectoryNotFoundException)
 			{
 			}
-			catch (IOException e)
+			catch (IOException)
 			{
 			}
-			catch (NotSupportedException e)
+			catch (NotSupportedException)
 			{
 			}
 
@@ -147,22 +147,22 @@ namespace TelraDex.Client.Log
 
 				result = true;
 			}
-			catch (ArgumentNullException e)
+			catch (ArgumentNullException)
 			{
 			}
-			catch (ArgumentOutOfRangeException e)
+			catch (ArgumentOutOfRangeException)
 			{
 			}
-			catch (ArgumentException e)
+			catch (ArgumentException)
 			{
 			}
-			catch (IOException e)
+			catch (IOException)
 			{
 			}
-			catch (ObjectDisposedException e)
+			catch (ObjectDisposedException)
 			{
 			}
-			catch (NotSupportedException e)
+			catch (NotSupportedException)
 			{
 			}
 

@@ -149,7 +149,7 @@ namespace TelraDex.Client.Log
 			}
 
 			//(分割を有効にしていて)設定の数値 * 係数(出力する文字列はバイナリに変換され大きくなるので少し小さめに設定する)がファイルのサイズ以上なら
-			return (long)((decimal)MaxFileLength * MAX_FILE_SIZE_COEF) <= _fileStream.Length;
+			return (long)(MaxFileLength * MAX_FILE_SIZE_COEF) <= _fileStream.Length;
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
