@@ -1674,7 +1674,7 @@ namespace TelraDex.Client
 		/// <summary>
 		/// ワイド1PTZ_クリック時コールバック
 		/// </summary>
-		/// <param name="mouseClickPos">入力3(クリック位置)</param>
+		/// <param name="mouseClickPos">クリック位置</param>
 		private void MouseClick_1PTZ(Point mouseClickPos)
 		{
 			if (IsDewarpTask() || !CheckNetworkConnection())
@@ -1783,7 +1783,7 @@ namespace TelraDex.Client
 		/// <summary>
 		/// ワイド1PTZ変倍_機能
 		/// </summary>
-		/// <param name="mouseWheelPos">入力4(ホイールコールバック方向)</param>
+		/// <param name="mouseWheelPos">ホイールコールバック方向</param>
 		/// <param name="delta"></param>
 		private void MouseWheelFunc_1PTZ(Point mouseWheelPos, int delta)
 		{
@@ -1903,7 +1903,7 @@ namespace TelraDex.Client
 		/// <summary>
 		/// ワイド1PTZ_ドラッグ前ファンクション
 		/// </summary>
-		/// <param name="mousePosition">入力7(マウスダウン位置)</param>
+		/// <param name="mousePosition">マウスダウン位置</param>
 		private void PreMouseDragFunc_1PTZ(Point mousePosition)
 		{
 			basisPosition = mousePosition;
@@ -1961,7 +1961,7 @@ namespace TelraDex.Client
 		/// <summary>
 		/// ワイド1PTZ_ドラッグ移動中_機能
 		/// </summary>
-		/// <param name="mouseMovePos">入力6(マウス移動先位置)</param>
+		/// <param name="mouseMovePos">マウス移動先位置</param>
 		private void MouseDragFunc_1PTZ(Point mouseMovePos)
 		{
 			if (beforeFuncImage != _dataManagement.ReceivedImageSize)  //解像度変更時
@@ -2062,7 +2062,7 @@ namespace TelraDex.Client
 		/// <summary>
 		/// 疑似４面_クリック時のフレーム変更_機能
 		/// </summary>
-		/// <param name="mouseClickPos">入力3(クリック位置)</param>
+		/// <param name="mouseClickPos">クリック位置</param>
 		private void MouseClick_4PTZ(Point mouseClickPos)
 		{
 			if (IsDewarpTask() || !CheckNetworkConnection())
@@ -2115,7 +2115,7 @@ namespace TelraDex.Client
 		/// <summary>
 		/// 疑似４面_ドラッグ前ファンクション_機能
 		/// </summary>
-		/// <param name="mousePosition">入力7(マウスダウン位置)</param>
+		/// <param name="mousePosition">マウスダウン位置</param>
 		private void PreMouseDragFunc_4PTZ(Point mousePosition)
 		{
 			basisPosition = mousePosition;
@@ -2181,7 +2181,7 @@ namespace TelraDex.Client
 		/// <summary>
 		/// 疑似４面_ドラッグ移動中_機能
 		/// </summary>
-		/// <param name="mouseMovePos">入力6(マウス移動先位置)</param>
+		/// <param name="mouseMovePos">マウス移動先位置</param>
 		private void MouseDragFunc_4PTZ(Point mouseMovePos)
 		{
 			if (beforeFuncImage != _dataManagement.ReceivedImageSize)  //解像度変更時
@@ -2313,7 +2313,7 @@ namespace TelraDex.Client
 		/// <summary>
 		/// パノラマ変換_クリック時
 		/// </summary>
-		/// <param name="mouseClickPos">入力3(クリック位置)</param>
+		/// <param name="mouseClickPos">クリック位置</param>
 		private void MouseClick_Panorama(Point mouseClickPos)
 		{
 			if (IsDewarpTask() || !CheckNetworkConnection())
@@ -2348,7 +2348,7 @@ namespace TelraDex.Client
 		/// <summary>
 		/// ２重パノラマ表示_クリック時
 		/// </summary>
-		/// <param name="mouseClickPos">入力3(クリック位置)</param>
+		/// <param name="mouseClickPos">クリック位置</param>
 		private void MouseClick_WPanorama(Point mouseClickPos)
 		{
 			if (IsDewarpTask() || !CheckNetworkConnection())
