@@ -399,7 +399,7 @@ namespace TelraDex.Client
             _requestInProgress = true;
             try
             {
-                ShowBitmap2(bitmapData);
+                ShowBitmapCore(bitmapData);
             }
             finally
             {
@@ -407,7 +407,7 @@ namespace TelraDex.Client
             }
         }
 
-        private void ShowBitmap2(BitmapData bitmapData)
+        private void ShowBitmapCore(BitmapData bitmapData)
         {
             if (bitmapData.DateTime != _currentShownTime || _redisplay)
             {
@@ -473,7 +473,7 @@ namespace TelraDex.Client
                     {
                         if (!task.Wait(1000))
                         {
-                            WriteLog(Log.CommonLog.OutputType.Error, "ShowBitmap2：Fisheye control image creation processing failed.");
+                            WriteLog(Log.CommonLog.OutputType.Error, "ShowBitmapCore：Fisheye control image creation processing failed.");
                         }
                     }
 
