@@ -474,6 +474,7 @@ namespace TelraDex.Client
                         if (!task.Wait(1000))
                         {
                             WriteLog(Log.CommonLog.OutputType.Error, "ShowBitmapCore：Fisheye control image creation processing failed.");
+                            task.Wait();
                         }
                     }
 

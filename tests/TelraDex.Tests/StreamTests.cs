@@ -143,6 +143,20 @@ namespace TelraDex.Tests
                     Assert.True(SpinWait.SpinUntil(() => play.NextCommand == PlayController.MyPlayCommand.None, TIMEOUT));
                 }
 
+                // a slow fisheye control image: the frame is let go only once that image is made
+                bool made = false;
+                EventHandler<UpdateBmpFishEyeControlEventArgs> slow = (sender, e) =>
+                {
+                    Thread.Sleep(1500);
+                    made = true;
+                };
+                play.UpdateBmpFishEyeControlEvent += slow;
+                play.PlaybackCommand(new PlaybackCommandData { Command = "Next" });
+                Assert.Equal(begin.AddSeconds(2), next(shown));
+                Assert.Equal(begin.AddSeconds(2), next(gotos));
+                Assert.True(made, "the frame went before its fisheye control image was made");
+                play.UpdateBmpFishEyeControlEvent -= slow;
+
                 Assert.Equal(new[] { "Forward", "Reverse", "Stop" }, new[] { "PlayForward", "PlayReverse", "PlayStop" }.Select(command =>
                 {
                     play.PlaybackCommand(new PlaybackCommandData { Command = command });
