@@ -217,6 +217,7 @@ namespace TelraDex.Client
                             if (taskRedrawImageCreation.Wait(1000) == false)
                             {
                                 WriteLog(Log.CommonLog.OutputType.Error, "BitmapLiveSourceLiveContentEvent：Creation of redrawing image failed.");
+                                taskRedrawImageCreation.Wait();
                             }
 
                             processingTimes[4] = m_sw.ElapsedMilliseconds;
@@ -347,6 +348,7 @@ namespace TelraDex.Client
                 if (taskFisheyeControlPic.Wait(1000) == false)
                 {
                     WriteLog(Log.CommonLog.OutputType.Error, "ShowBitmap：Fisheye control image creation processing failed.");
+                    taskFisheyeControlPic.Wait();
                 }
             }
 

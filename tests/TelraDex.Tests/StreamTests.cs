@@ -79,8 +79,20 @@ namespace TelraDex.Tests
                 {
                     Assert.True(++late < 3, "frames go on after Suspend");
                 }
+                // a slow fisheye control image: showing ends only once that image is made
+                bool made = false;
+                EventHandler<UpdateBmpFishEyeControlEventArgs> slow = (sender, e) =>
+                {
+                    Thread.Sleep(1500);
+                    made = true;
+                };
+                live.UpdateBmpFishEyeControlEvent += slow;
+                Common.UpdateImageEndEvent.Reset();
                 live.Redraw();
                 Assert.Equal(Tuple.Create(new Size(200, 200), new Size(240, 200)), NextFrame());
+                Assert.True(Common.UpdateImageEndEvent.WaitOne(TIMEOUT));
+                Assert.True(made, "showing ended before the fisheye control image was made");
+                live.UpdateBmpFishEyeControlEvent -= slow;
 
                 File.Delete(_cameraPath);
                 AssertStreamLostOnce();
