@@ -376,9 +376,9 @@ namespace TelraDex.Client
 			{
 				try
 				{
-					this._dewarpTask.Wait(_canceler.Token);
+					this._dewarpTask.Wait();
 				}
-				catch (OperationCanceledException ex)
+				catch (AggregateException ex)
 				{
 					this._commonLog.WriteLog(CommonLog.OutputType.Warning, ex.Message);
 				}
@@ -391,9 +391,9 @@ namespace TelraDex.Client
 			{
 				try
 				{
-					this._workSpaceChangeTask.Wait(_canceler.Token);
+					this._workSpaceChangeTask.Wait();
 				}
-				catch (OperationCanceledException ex)
+				catch (AggregateException ex)
 				{
 					this._commonLog.WriteLog(CommonLog.OutputType.Warning, ex.Message);
 				}
