@@ -191,7 +191,10 @@ namespace TelraDex.Client
                         }
 
                         errorOccured = true;
-                        _bitmapVideoSourceNext = _bitmapVideoSource;
+                        lock (_bitmapVideoSourceNextLock)
+                        {
+                            _bitmapVideoSourceNext = _bitmapVideoSourceNext ?? _bitmapVideoSource;
+                        }
                         _bitmapVideoSource = null;
                         NextCommand = MyPlayCommand.None;
                         _nextToFetchTime = DateTime.MinValue;
@@ -248,7 +251,10 @@ namespace TelraDex.Client
                             }
 
                             errorOccured = true;
-                            _bitmapVideoSourceNext = _bitmapVideoSource;
+                            lock (_bitmapVideoSourceNextLock)
+                            {
+                                _bitmapVideoSourceNext = _bitmapVideoSourceNext ?? _bitmapVideoSource;
+                            }
                             _bitmapVideoSource = null;
                             continue;
                         }
@@ -272,7 +278,10 @@ namespace TelraDex.Client
                         {
                             ShowNetworkErrorMessage(displayException);
                             errorOccured = true;
-                            _bitmapVideoSourceNext = _bitmapVideoSource;
+                            lock (_bitmapVideoSourceNextLock)
+                            {
+                                _bitmapVideoSourceNext = _bitmapVideoSourceNext ?? _bitmapVideoSource;
+                            }
                             _bitmapVideoSource = null;
                             continue;
                         }
@@ -344,7 +353,10 @@ namespace TelraDex.Client
 
 
                                         errorOccured = true;
-                                        _bitmapVideoSourceNext = _bitmapVideoSource;
+                                        lock (_bitmapVideoSourceNextLock)
+                                        {
+                                            _bitmapVideoSourceNext = _bitmapVideoSourceNext ?? _bitmapVideoSource;
+                                        }
                                         _bitmapVideoSource = null;
                                     }
                                 }
