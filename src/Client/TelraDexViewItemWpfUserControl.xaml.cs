@@ -2605,7 +2605,7 @@ namespace TelraDex.Client
 		{
 			// 処理中は戻る
 			bool retVal = false;
-			if (this._dewarpTask != null && this._dewarpTask.Status == TaskStatus.Running)
+			if (this._dewarpTask != null && !this._dewarpTask.IsCompleted)
 			{
 				retVal = true;
 			}
