@@ -267,7 +267,6 @@ namespace TelraDex.Client
 
                                 EnvironmentManager.Instance.PostMessage(new Message("SmartClient.PlaybackCommand",
                                     new PlaybackCommandData(){Command = "Goto",DateTime = getNext.DateTime}));
-                                getNext.Dispose();
                             }
                         }
                         catch (ThreadAbortException abort)
@@ -284,6 +283,10 @@ namespace TelraDex.Client
                             }
                             _bitmapVideoSource = null;
                             continue;
+                        }
+                        finally
+                        {
+                            getNext?.Dispose();
                         }
 
                         NextCommand = MyPlayCommand.None;
