@@ -625,49 +625,70 @@ namespace TelraDex.Client
             rawValue = GetProperty(StartAngleWPanoramaProperty);
             if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _startAngleWPanorama);
+                double.TryParse(rawValue, NumberStyles.Float, CultureInfo.CreateSpecificCulture(@"en-US"), out _startAngleWPanorama);
             }
 
             rawValue = GetProperty(Ratio1PtzProperty);
             if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio1Ptz);
+                if (!double.TryParse(rawValue, NumberStyles.Float, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio1Ptz))
+                {
+                    _ratio1Ptz = Ratio1Ptz_DEF;
+                }
             }
 
             rawValue = GetProperty(Ratio4PtzAProperty);
             if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzA);
+                if (!double.TryParse(rawValue, NumberStyles.Float, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzA))
+                {
+                    _ratio4PtzA = Ratio4PtzA_DEF;
+                }
             }
 
             rawValue = GetProperty(Ratio4PtzBProperty);
             if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzB);
+                if (!double.TryParse(rawValue, NumberStyles.Float, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzB))
+                {
+                    _ratio4PtzB = Ratio4PtzB_DEF;
+                }
             }
 
             rawValue = GetProperty(Ratio4PtzCProperty);
             if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzC);
+                if (!double.TryParse(rawValue, NumberStyles.Float, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzC))
+                {
+                    _ratio4PtzC = Ratio4PtzC_DEF;
+                }
             }
 
             rawValue = GetProperty(Ratio4PtzDProperty);
             if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzD);
+                if (!double.TryParse(rawValue, NumberStyles.Float, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratio4PtzD))
+                {
+                    _ratio4PtzD = Ratio4PtzD_DEF;
+                }
             }
 
             rawValue = GetProperty(RatioPanoramaProperty);
             if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratioPanorama);
+                if (!double.TryParse(rawValue, NumberStyles.Float, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratioPanorama))
+                {
+                    _ratioPanorama = RatioPanorama_DEF;
+                }
             }
 
             rawValue = GetProperty(RatioWPanoramaProperty);
             if (!string.IsNullOrEmpty(rawValue))
             {
-                double.TryParse(rawValue, NumberStyles.AllowDecimalPoint, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratioWPanorama);
+                if (!double.TryParse(rawValue, NumberStyles.Float, CultureInfo.CreateSpecificCulture(@"en-US"), out _ratioWPanorama))
+                {
+                    _ratioWPanorama = RatioWPanorama_DEF;
+                }
             }
 
             #endregion Double Property
