@@ -910,6 +910,7 @@ namespace TelraDex.Client
 				if (form != null)
 				{
 					form.Close();
+					form.Dispose();
 					form = null;
 				}
 			}
