@@ -24,6 +24,7 @@ namespace TelraDex.Tests
         private readonly BlockingCollection<Tuple<Size, Size>> _frames = new BlockingCollection<Tuple<Size, Size>>();
         private readonly BlockingCollection<ErrorMessageManager.ShowMessageType> _messages = new BlockingCollection<ErrorMessageManager.ShowMessageType>();
         private readonly SemaphoreSlim _networkErrors = new SemaphoreSlim(0);
+        private bool _fisheyeControlImageMade;
 
         public StreamTests()
         {
@@ -40,6 +41,13 @@ namespace TelraDex.Tests
         private void OnFrame(object sender, UpdateBmpEventArgs e)
         {
             _frames.Add(Tuple.Create(e.Bmp.Size, e.OriginalSize));
+        }
+
+        /// <summary>A fisheye control handler that takes longer than the controllers' one-second wait.</summary>
+        private void SlowFisheyeControlImage(object sender, UpdateBmpFishEyeControlEventArgs e)
+        {
+            Thread.Sleep(1500);
+            _fisheyeControlImageMade = true;
         }
 
         private Tuple<Size, Size> NextFrame()
@@ -80,19 +88,13 @@ namespace TelraDex.Tests
                     Assert.True(++late < 3, "frames go on after Suspend");
                 }
                 // a slow fisheye control image: showing ends only once that image is made
-                bool made = false;
-                EventHandler<UpdateBmpFishEyeControlEventArgs> slow = (sender, e) =>
-                {
-                    Thread.Sleep(1500);
-                    made = true;
-                };
-                live.UpdateBmpFishEyeControlEvent += slow;
+                live.UpdateBmpFishEyeControlEvent += SlowFisheyeControlImage;
                 Common.UpdateImageEndEvent.Reset();
                 live.Redraw();
                 Assert.Equal(Tuple.Create(new Size(200, 200), new Size(240, 200)), NextFrame());
                 Assert.True(Common.UpdateImageEndEvent.WaitOne(TIMEOUT));
-                Assert.True(made, "showing ended before the fisheye control image was made");
-                live.UpdateBmpFishEyeControlEvent -= slow;
+                Assert.True(_fisheyeControlImageMade, "showing ended before the fisheye control image was made");
+                live.UpdateBmpFishEyeControlEvent -= SlowFisheyeControlImage;
 
                 File.Delete(_cameraPath);
                 AssertStreamLostOnce();
@@ -156,18 +158,12 @@ namespace TelraDex.Tests
                 }
 
                 // a slow fisheye control image: the frame is let go only once that image is made
-                bool made = false;
-                EventHandler<UpdateBmpFishEyeControlEventArgs> slow = (sender, e) =>
-                {
-                    Thread.Sleep(1500);
-                    made = true;
-                };
-                play.UpdateBmpFishEyeControlEvent += slow;
+                play.UpdateBmpFishEyeControlEvent += SlowFisheyeControlImage;
                 play.PlaybackCommand(new PlaybackCommandData { Command = "Next" });
                 Assert.Equal(begin.AddSeconds(2), next(shown));
                 Assert.Equal(begin.AddSeconds(2), next(gotos));
-                Assert.True(made, "the frame went before its fisheye control image was made");
-                play.UpdateBmpFishEyeControlEvent -= slow;
+                Assert.True(_fisheyeControlImageMade, "the frame went before its fisheye control image was made");
+                play.UpdateBmpFishEyeControlEvent -= SlowFisheyeControlImage;
 
                 Assert.Equal(new[] { "Forward", "Reverse", "Stop" }, new[] { "PlayForward", "PlayReverse", "PlayStop" }.Select(command =>
                 {
